@@ -72,7 +72,7 @@ internal static class NukeBuilder
         // counts enabled mesh renderers.
         var measured = LocalMeshBounds(root);
         Plugin.Log.LogInfo($"{DisplayName}: the piano measures {measured.size.x:0.00} x {measured.size.y:0.00} x {measured.size.z:0.00} m (centre {measured.center}).");
-        LogComponents(go);
+        LogComponents(go, DisplayName, "the piano");
 
         // 1. The piano's music and grab areas go; its audio sources are silenced.
         foreach (var m in go.GetComponentsInChildren<MusicalValuableLogic>(true))
@@ -139,7 +139,7 @@ internal static class NukeBuilder
             var hingeEnd = model.localPosition;
             boxes[i] = (hingeEnd + model.localRotation * (ModelBoxes[i].c * scale), model.localRotation, ModelBoxes[i].s * scale);
         }
-        ReplaceColliders(root, boxes);
+        ReplaceColliders(root, boxes, DisplayName, "the piano");
 
         // 5. The valuable.
         var vo = go.GetComponent<ValuableObject>();
@@ -215,7 +215,7 @@ internal static class NukeBuilder
     /// <summary>
     /// The bounds of the enabled meshes under the root, in the root's local space.
     /// </summary>
-    private static Bounds LocalMeshBounds(Transform root)
+    internal static Bounds LocalMeshBounds(Transform root)
     {
         // A Bounds starts centred on the origin. The first corner therefore resets it, so the
         // origin isn't pulled into the box, and the result stays zero-sized only when no mesh
@@ -251,9 +251,9 @@ internal static class NukeBuilder
         return b;
     }
 
-    private static void LogComponents(GameObject go)
+    internal static void LogComponents(GameObject go, string label, string donor)
     {
-        var sb = new System.Text.StringBuilder("A-Bomb: the piano's parts:");
+        var sb = new System.Text.StringBuilder($"{label}: {donor}'s parts:");
         foreach (var t in go.GetComponentsInChildren<Transform>(true))
         {
             var names = new List<string>();
@@ -273,7 +273,7 @@ internal static class NukeBuilder
     /// The solid colliders go, and the bomb's boxes take their place, with the
     /// tag, layer and physics material of the original grab collider.
     /// </summary>
-    private static void ReplaceColliders(Transform root, (Vector3 c, Quaternion r, Vector3 s)[] boxes)
+    internal static void ReplaceColliders(Transform root, (Vector3 c, Quaternion r, Vector3 s)[] boxes, string label, string donor)
     {
         var colliders = new List<Collider>();
         Collider grabCollider = null;
@@ -303,7 +303,7 @@ internal static class NukeBuilder
         string tag = grabCollider != null ? grabCollider.tag : "Phys Grab Object";
         int layer = grabCollider != null ? grabCollider.gameObject.layer : root.gameObject.layer;
         var physMat = grabCollider != null ? grabCollider.sharedMaterial : null;
-        var sb = new System.Text.StringBuilder("A-Bomb: the piano's colliders (removed):");
+        var sb = new System.Text.StringBuilder($"{label}: {donor}'s colliders (removed):");
         foreach (var c in colliders)
         {
             sb.Append($"\n  '{c.name}' {c.GetType().Name}, tag {c.tag}, layer {LayerMask.LayerToName(c.gameObject.layer)}");
@@ -337,7 +337,7 @@ internal static class NukeBuilder
             // replaces had.
             go.AddComponent<PhysGrabObjectCollider>();
         }
-        Plugin.Log.LogInfo($"{DisplayName}: {boxes.Length} colliders, tag {tag}, layer {LayerMask.LayerToName(layer)}.");
+        Plugin.Log.LogInfo($"{label}: {boxes.Length} colliders, tag {tag}, layer {LayerMask.LayerToName(layer)}.");
     }
 
     /// <summary>

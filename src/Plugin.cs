@@ -34,6 +34,15 @@ public class Plugin : BaseUnityPlugin
             Register("A-Bomb", NukeBuilder.Build, p => NukeBuilder.Registered = p);
         else
             Log.LogInfo("A-Bomb is switched off in the config.");
+        if (Settings.EnemyCompassEnabled.Value)
+            Register(CompassBuilder.EnemyName, CompassBuilder.BuildEnemy, p => TestSpawner.EnemyCompass = p);
+        else
+            Log.LogInfo($"{CompassBuilder.EnemyName} is switched off in the config.");
+        if (Settings.ExtractionCompassEnabled.Value)
+            Register(CompassBuilder.ExtractionName, CompassBuilder.BuildExtraction, p => TestSpawner.ExtractionCompass = p);
+        else
+            Log.LogInfo($"{CompassBuilder.ExtractionName} is switched off in the config.");
+        TestSpawner.Create();
 
         Log.LogInfo($"{Name} {Version} loaded.");
     }
