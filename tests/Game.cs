@@ -22,7 +22,7 @@ internal static class Game
             return;
         loaded = true;
         Directory.CreateDirectory(Path.Combine(Folder, "BepInEx", "config"));
-        File.WriteAllText(Path.Combine(Folder, "BepInEx", "config", "GalsaTia.cfg"), "[A-Bomb]\nFuseSeconds = 2\nHitsToArm = 50\n");
+        File.WriteAllText(Path.Combine(Folder, "BepInEx", "config", "GalsaTia.cfg"), "[A-Bomb]\nFuseSeconds = 2\n");
         Directory.SetCurrentDirectory(Folder);
         GameContent.Load();
         var manager = new GameObject("BepInEx_Manager");

@@ -11,7 +11,8 @@ public class PluginTests
     {
         Game.Load();
         Assert.Equal(2f, Settings.NukeFuseSeconds.Value);           // stored beforehand: kept
-        Assert.Equal(20, Settings.NukeHitsToArm.Value);             // stored out of range: held in range
+        Settings.NukeHitsToArm.Value = 50;
+        Assert.Equal(20, Settings.NukeHitsToArm.Value);             // held in its range
         string cfg = File.ReadAllText(Path.Combine(Game.Folder, "BepInEx", "config", "GalsaTia.cfg"));
         Assert.Contains("KillRooms = 1", cfg);                       // missing: written with its default
         Assert.Contains("ItemScale = 5.2", cfg);

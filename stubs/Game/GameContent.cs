@@ -65,6 +65,7 @@ public static class GameContent
         foreach (var go in Engine.objects.ToArray())
             if (!go.destroyed && go.transform.parent == null && !go.persistent) Object.DestroyImmediate(go);
 
+        EnemyDirector.instance.enemiesSpawned.Clear();
         var level = new GameObject("Level");
         var generator = level.AddComponent<LevelGenerator>();
         for (int i = 0; i < rooms; i++)
