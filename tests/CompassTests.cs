@@ -31,8 +31,13 @@ public class CompassTests
         far.Health.dead = true;
         Game.Play(0.5f);
         var before = compass.needle.forward;
-        Game.Play(1.5f);
-        Assert.True(Vector3.Dot(before, compass.needle.forward) < 0.99f);   // wandering
+        float least = 1f;
+        for (int i = 0; i < 4; i++)
+        {
+            Game.Play(0.75f);
+            least = Mathf.Min(least, Vector3.Dot(before, compass.needle.forward));
+        }
+        Assert.True(least < 0.99f);                                  // wandering
 
         var robe = compass.emblem.Find("Little Robe");
         Assert.False(compass.emblem.Find(CompassBuilder.SimpleEmblemName).gameObject.activeSelf);

@@ -14,7 +14,7 @@ public class PluginTests
         Settings.NukeHitsToArm.Value = 50;
         Assert.Equal(20, Settings.NukeHitsToArm.Value);             // held in its range
         string cfg = File.ReadAllText(Path.Combine(Game.Folder, "BepInEx", "config", "GalsaTia.cfg"));
-        Assert.Contains("KillRooms = 1", cfg);                       // missing: written with its default
+        Assert.Contains("RobeYaw = 0", cfg);                         // missing: written with its default
         Assert.Contains("ItemScale = 5.2", cfg);
         Assert.NotNull(NukeBuilder.Registered);
         Assert.NotNull(TestSpawner.EnemyCompass);
