@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -47,6 +48,7 @@ public class BlastTests
         Assert.Contains("camera is 1 room(s) away: Blinding flash", log);
         Assert.NotEmpty(Game.All<NukeFlash>());
         Assert.NotEmpty(Game.All<FadeLight>());
+        Assert.Equal(7, Game.All<Transform>().Count(t => t.name == "Explosion"));   // the fireballs
 
         Local.transform.position = new Vector3(40f, 1f, 0f);
         Assert.Contains("camera is 2 room(s) away: Directional flash", Blast(new Vector3(20f, 0f, 0f), out _));

@@ -71,7 +71,6 @@ namespace UnityEngine
             public MinMaxCurve z { get; set; }
         }
 
-        private bool emitting = true;
         public MainModule main { get; } = new MainModule();
         public ShapeModule shape { get; } = new ShapeModule();
         public SizeOverLifetimeModule sizeOverLifetime { get; } = new SizeOverLifetimeModule();
@@ -80,8 +79,7 @@ namespace UnityEngine
         public VelocityOverLifetimeModule velocityOverLifetime { get; } = new VelocityOverLifetimeModule();
         public EmissionModule emission { get; } = new EmissionModule();
 
-        public bool isEmitting => emitting && gameObject.activeInHierarchy;
-        public void Play() => emitting = true;
-        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) => emitting = false;
+        public void Play() { }
+        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) { }
     }
 }

@@ -37,7 +37,6 @@ namespace UnityEngine
             subMeshes[submesh] = (int[])triangles.Clone();
             if (calculateBounds) RecalculateBounds();
         }
-        public int[] GetTriangles(int submesh) => (int[])subMeshes[submesh].Clone();
         public void RecalculateBounds()
         {
             var b = new Bounds(vertices.Length > 0 ? vertices[0] : Vector3.zero, Vector3.zero);
@@ -102,11 +101,9 @@ namespace UnityEngine
         public void SetColor(string n, Color c) => values[n] = c;
         public Color GetColor(string n) => values.TryGetValue(n, out var v) ? (Color)v : Color.white;
         public void SetFloat(string n, float f) => values[n] = f;
-        public float GetFloat(string n) => values.TryGetValue(n, out var v) ? (float)v : 0f;
         public void SetTexture(string n, Texture t) => values[n] = t;
         public Texture GetTexture(string n) => values.TryGetValue(n, out var v) ? v as Texture : null;
         public void EnableKeyword(string k) => keywords.Add(k);
-        public bool IsKeywordEnabled(string k) => keywords.Contains(k);
     }
 
     public class Texture : Object
@@ -119,7 +116,6 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         private Color32[] pixels;
-        public bool isReadable { get; private set; } = true;
         public Texture2D(int width, int height, TextureFormat format, bool mipChain)
         {
             this.width = width;
@@ -127,8 +123,7 @@ namespace UnityEngine
             pixels = new Color32[width * height];
         }
         public void SetPixels32(Color32[] colors) => pixels = (Color32[])colors.Clone();
-        public Color32[] GetPixels32() => (Color32[])pixels.Clone();
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { if (makeNoLongerReadable) isReadable = false; }
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
     }
 
     public class Light : Behaviour
@@ -195,7 +190,7 @@ namespace UnityEngine
         public override Bounds bounds => Physics.WorldBox(transform, center, size);
     }
 
-    public static class Physics
+    internal static class Physics
     {
         // The world-axis box round a local box (its eight corners through the transform).
         internal static Bounds WorldBox(Transform t, Vector3 center, Vector3 size)
@@ -242,8 +237,7 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
-        public bool loop { get; set; }
-        public bool isPlaying => startedAt >= 0f && clip != null && (loop || Time.time - startedAt < clip.length / Mathf.Max(0.01f, pitch));
+        public bool isPlaying => startedAt >= 0f && clip != null && Time.time - startedAt < clip.length / Mathf.Max(0.01f, pitch);
         public void Play() => startedAt = Time.time;
         public void Stop() => startedAt = -1f;
     }
@@ -277,7 +271,6 @@ namespace UnityEngine
         private float t0, v0, t1, v1;
         public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
             new AnimationCurve { t0 = timeStart, v0 = valueStart, t1 = timeEnd, v1 = valueEnd };
-        public float Evaluate(float time) => Mathf.SmoothStep(v0, v1, (time - t0) / (t1 - t0));
     }
 }
 
