@@ -373,7 +373,7 @@ public class Compass : MonoBehaviour
     private static readonly FieldInfo HealthField = AccessTools.Field(typeof(Enemy), "Health");
     private static readonly FieldInfo DeadField = AccessTools.Field(typeof(EnemyHealth), "dead");
     private static readonly FieldInfo StateField = AccessTools.Field(typeof(ExtractionPoint), "currentState");
-    private static readonly FieldInfo ShopField = AccessTools.Field(typeof(ExtractionPoint), "isShop");
+    internal static readonly FieldInfo ShopField = AccessTools.Field(typeof(ExtractionPoint), "isShop");
 
     private void Start()
     {

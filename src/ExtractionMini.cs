@@ -9,7 +9,7 @@ internal static class ExtractionMini
 {
     internal static GameObject Spawn(Transform parent, float height)
     {
-        var point = Object.FindObjectsByType<ExtractionPoint>(FindObjectsSortMode.None).FirstOrDefault(p => !p.isShop);
+        var point = Object.FindObjectsByType<ExtractionPoint>(FindObjectsSortMode.None).FirstOrDefault(p => Compass.ShopField == null || !(bool)Compass.ShopField.GetValue(p));
         if (point == null)
         {
             Plugin.Log.LogWarning("Extraction Compass: no extraction point found; the built-in emblem stays.");

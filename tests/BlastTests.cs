@@ -40,9 +40,9 @@ public class BlastTests
 
         string log = Blast(new Vector3(20f, 0f, 0f), out var bomb);
         Assert.True(Local.deadSet);
-        Assert.True(near.dead);
+        Assert.True(near.health <= 0);
         Assert.False(far.deadSet);
-        Assert.False(farEnemy.dead);
+        Assert.True(farEnemy.health > 0);
         Assert.True(sameRoom == null);
         Assert.True(bomb == null);
         Assert.Contains("camera is 1 room(s) away: Blinding flash", log);

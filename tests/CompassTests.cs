@@ -1,4 +1,5 @@
 using System.Linq;
+using HarmonyLib;
 using UnityEngine;
 using Xunit;
 
@@ -23,12 +24,13 @@ public class CompassTests
         var compass = Spawn(TestSpawner.EnemyCompass, new Vector3(12f, 0f, 0f));
         var far = EnemyDirector.instance.enemiesSpawned[0].GetComponentInChildren<Enemy>();
         var near = GameContent.SpawnEnemy(new Vector3(20f, 0f, 0f)).GetComponentInChildren<Enemy>();
+        void Kill(Enemy enemy) => enemy.GetComponent<EnemyHealth>().Hurt(1000, Vector3.zero);
         Game.Play(2f);
         Assert.True(Off(compass, near.CenterTransform.position) < 3f);
-        near.Health.dead = true;
+        Kill(near);
         Game.Play(2f);
         Assert.True(Off(compass, far.CenterTransform.position) < 3f);
-        far.Health.dead = true;
+        Kill(far);
         Game.Play(0.5f);
         var before = compass.needle.forward;
         float least = 1f;
@@ -51,6 +53,12 @@ public class CompassTests
         try { compass = Spawn(TestSpawner.EnemyCompass, new Vector3(12f, 0f, 2f)); Game.Play(0.1f); }
         finally { Settings.CompassHideRobeParts.Value = ""; }
         Assert.Equal(new[] { "Robe Body", "Robe Head" }, Pieces(compass, "Little Robe"));
+
+        Settings.CompassHideRobeParts.Value = "robe";                // no piece left: the built-in emblem stays
+        try { compass = Spawn(TestSpawner.EnemyCompass, new Vector3(12f, 0f, 4f)); Game.Play(0.1f); }
+        finally { Settings.CompassHideRobeParts.Value = ""; }
+        Assert.Null(compass.emblem.Find("Little Robe"));
+        Assert.True(compass.emblem.Find(CompassBuilder.SimpleEmblemName).gameObject.activeSelf);
     }
 
     [Fact]
@@ -79,9 +87,10 @@ public class CompassTests
         Game.Level();
         Settings.CompassShakeMax.Value = 0f;
         var target = Game.All<ExtractionPoint>().Single();
-        new GameObject("Shop").AddComponent<ExtractionPoint>().isShop = true;
+        var shop = new GameObject("Shop").AddComponent<ExtractionPoint>();
+        Traverse.Create(shop).Field("isShop").SetValue(true);
         var done = new GameObject("Done").AddComponent<ExtractionPoint>();
-        done.currentState = ExtractionPoint.State.Complete;
+        Traverse.Create(done).Field("currentState").SetValue(ExtractionPoint.State.Complete);
         done.transform.position = new Vector3(14f, 0f, 0f);
         var compass = Spawn(TestSpawner.ExtractionCompass, new Vector3(12f, 0f, 0f));
         Game.Play(4f);

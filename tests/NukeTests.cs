@@ -89,11 +89,16 @@ public class NukeTests
         var other = Bomb(new Vector3(30f, 0f, 0f));
         var client = Bomb(new Vector3(40f, 0f, 0f));
         Game.Play(4.1f);
-        other.GetComponent<PhysGrabObjectImpactDetector>().ImpactHeavy(Settings.NukeInstantArmForce.Value, Vector3.zero);
-        Assert.True(Armed(other));
         PhotonNetwork.InRoom = true;
-        try { client.GetComponent<PhysGrabObjectImpactDetector>().ImpactHeavy(1000f, Vector3.zero); }
+        try
+        {
+            PhotonNetwork.IsMasterClient = true;                     // the host, arming every client by RPC
+            other.GetComponent<PhysGrabObjectImpactDetector>().ImpactHeavy(Settings.NukeInstantArmForce.Value, Vector3.zero);
+            PhotonNetwork.IsMasterClient = false;                    // a client counts nothing
+            client.GetComponent<PhysGrabObjectImpactDetector>().ImpactHeavy(1000f, Vector3.zero);
+        }
         finally { PhotonNetwork.InRoom = false; }
+        Assert.True(Armed(other));
         Assert.False(Armed(client));
     }
 

@@ -223,20 +223,20 @@ public class EnemyDirector : MonoBehaviour
 
 public class EnemyParent : MonoBehaviour
 {
-    public bool Spawned = true;
-    public Enemy Enemy;
+    internal bool Spawned = true;
+    internal Enemy Enemy;
 }
 
 public class Enemy : MonoBehaviour
 {
     public Transform CenterTransform;
-    public EnemyHealth Health;
+    internal EnemyHealth Health;
 }
 
 public class EnemyHealth : MonoBehaviour
 {
     public int health = 100;
-    public bool dead;
+    private bool dead;
 
     public void Hurt(int _damage, Vector3 _hurtDirection)
     {
@@ -248,8 +248,8 @@ public class EnemyHealth : MonoBehaviour
 public class ExtractionPoint : MonoBehaviour
 {
     public enum State { Idle, Active, Success, Surplus, Complete }
-    public State currentState;
-    public bool isShop;
+    internal State currentState;
+    internal bool isShop;
 }
 
 public class LevelGenerator : MonoBehaviour
