@@ -9,6 +9,14 @@ public class CompassTests
 {
     private static Compass Spawn(PrefabRef prefab, Vector3 at) => Game.Spawn(prefab, at).GetComponent<Compass>();
 
+    // A compass spawned and started while a parts setting holds the value.
+    private static Compass SpawnWith(BepInEx.Configuration.ConfigEntry<string> parts, string value, PrefabRef prefab, Vector3 at)
+    {
+        parts.Value = value;
+        try { var compass = Spawn(prefab, at); Game.Play(0.1f); return compass; }
+        finally { parts.Value = ""; }
+    }
+
     // How far (degrees) the needle's tip is off the direction to the point.
     private static float Off(Compass compass, Vector3 point) =>
         System.MathF.Acos(Mathf.Clamp(Vector3.Dot(-compass.needle.forward, (point - compass.needle.position).normalized), -1f, 1f)) / Mathf.Deg2Rad;
@@ -49,14 +57,11 @@ public class CompassTests
         Assert.Contains("Robe Tendril", Pieces(compass, "Little Robe"));
         Assert.Contains("Enemy Compass: the Robe's pieces: Robe Body, Robe Head, Robe Tendril.", Game.Log);
 
-        Settings.CompassHideRobeParts.Value = "tendril";
-        try { compass = Spawn(TestSpawner.EnemyCompass, new Vector3(12f, 0f, 2f)); Game.Play(0.1f); }
-        finally { Settings.CompassHideRobeParts.Value = ""; }
+        compass = SpawnWith(Settings.CompassHideRobeParts, "tendril", TestSpawner.EnemyCompass, new Vector3(12f, 0f, 2f));
         Assert.Equal(new[] { "Robe Body", "Robe Head" }, Pieces(compass, "Little Robe"));
 
-        Settings.CompassHideRobeParts.Value = "robe";                // no piece left: the built-in emblem stays
-        try { compass = Spawn(TestSpawner.EnemyCompass, new Vector3(12f, 0f, 4f)); Game.Play(0.1f); }
-        finally { Settings.CompassHideRobeParts.Value = ""; }
+        // No piece left: the built-in emblem stays.
+        compass = SpawnWith(Settings.CompassHideRobeParts, "robe", TestSpawner.EnemyCompass, new Vector3(12f, 0f, 4f));
         Assert.Null(compass.emblem.Find("Little Robe"));
         Assert.True(compass.emblem.Find(CompassBuilder.SimpleEmblemName).gameObject.activeSelf);
     }
@@ -99,9 +104,7 @@ public class CompassTests
         Assert.Equal(new[] { "Extraction Screen", "Screen Frame", "Extraction Button" }, Pieces(compass, "Little Extraction Screen"));
         Assert.Contains("the extraction point's pieces: Extraction Screen, Screen Frame, Extraction Button, Floor Plate.", Game.Log);
 
-        Settings.CompassExtractionParts.Value = "floor, button";
-        try { compass = Spawn(TestSpawner.ExtractionCompass, new Vector3(12f, 0f, 2f)); Game.Play(0.1f); }
-        finally { Settings.CompassExtractionParts.Value = ""; }
+        compass = SpawnWith(Settings.CompassExtractionParts, "floor, button", TestSpawner.ExtractionCompass, new Vector3(12f, 0f, 2f));
         Assert.Equal(new[] { "Extraction Button", "Floor Plate" }, Pieces(compass, "Little Extraction Screen"));
     }
 

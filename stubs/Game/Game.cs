@@ -271,7 +271,7 @@ public class ValuableDiscoverGraphic : MonoBehaviour
         var cam = Camera.main;
         var box = new Bounds(cam.WorldToScreenPoint(bigBounds.center), Vector3.zero);
         for (int i = 0; i < 8; i++)
-            box.Encapsulate(cam.WorldToScreenPoint(bigBounds.center + Vector3.Scale(bigBounds.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1))));
+            box.Encapsulate(cam.WorldToScreenPoint(bigBounds.center + Physics.Corner(i, bigBounds.extents)));
         return box;
     }
 }

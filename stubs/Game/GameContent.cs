@@ -174,7 +174,7 @@ public static class GameContent
         var mesh = new Mesh { name = "Box" };
         var corners = new System.Collections.Generic.List<Vector3>();
         for (int i = 0; i < 8; i++)
-            corners.Add(Vector3.Scale(size * 0.5f, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1)));
+            corners.Add(Physics.Corner(i, size * 0.5f));
         mesh.SetVertices(corners);
         mesh.RecalculateBounds();
         return mesh;

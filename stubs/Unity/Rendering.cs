@@ -198,9 +198,12 @@ namespace UnityEngine
             var m = t.localToWorldMatrix;
             var b = new Bounds(m.MultiplyPoint3x4(center), Vector3.zero);
             for (int i = 0; i < 8; i++)
-                b.Encapsulate(m.MultiplyPoint3x4(center + Vector3.Scale(size * 0.5f, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1))));
+                b.Encapsulate(m.MultiplyPoint3x4(center + Corner(i, size * 0.5f)));
             return b;
         }
+
+        // Corner i (0 to 7) of a box of these half-sizes round the origin.
+        internal static Vector3 Corner(int i, Vector3 extents) => Vector3.Scale(extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1));
     }
 
     public static class LayerMask
