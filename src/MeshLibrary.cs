@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace GalsaTia;
 
-// Every 3D model in the pack is stored as a .bytes file next to the build script and
+// Every 3D model in the pack is stored as a .mesh file in Assets/ and
 // embedded as a resource, so the whole pack remains a single .dll.
 //
 // File 'HWM1', model-count, then for each model:

@@ -34,7 +34,7 @@ internal static class NukeBuilder
     /// </summary>
     private static Vector3 U(float bx, float by, float bz) => new(-bx, bz, -by);
 
-    /// <summary>Half-extents of a box, Blender (x,y,z) → prefab-root (x,z,y).</summary>
+    /// <summary>Full size of a box, Blender (x,y,z) → prefab-root (x,z,y).</summary>
     private static Vector3 S(float sx, float sy, float sz) => new(sx, sz, sy);
 
     /// <summary>
@@ -325,7 +325,7 @@ internal static class NukeBuilder
 
         for (int i = 0; i < boxes.Length; i++)
         {
-            var go = new GameObject($"A-Bomb Collider {i + 1}") { tag = tag, layer = layer };
+            var go = new GameObject($"{label} Collider {i + 1}") { tag = tag, layer = layer };
             var t = go.transform;
             t.SetParent(root, false);
             t.localPosition = boxes[i].c;

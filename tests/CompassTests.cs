@@ -131,7 +131,9 @@ public class CompassTests
     {
         Game.Level();
         var compass = Spawn(TestSpawner.EnemyCompass, new Vector3(1f, 0.5f, 4f));
-        var solid = compass.GetComponentsInChildren<Collider>().Where(c => !c.isTrigger).Select(c => c.bounds).ToArray();
+        var colliders = compass.GetComponentsInChildren<Collider>().Where(c => !c.isTrigger).ToArray();
+        Assert.All(colliders, c => Assert.StartsWith("Enemy Compass Collider", c.name));
+        var solid = colliders.Select(c => c.bounds).ToArray();
         var colliderBox = solid[0];
         colliderBox.Encapsulate(solid[1]);
         var rendererBox = new Bounds(compass.transform.position, Vector3.one * 3f);
