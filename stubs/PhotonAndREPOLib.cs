@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace Photon.Pun
 {
-    public enum RpcTarget { All, Others, MasterClient, AllBuffered }
+    public enum RpcTarget { All }
 
     [System.AttributeUsage(System.AttributeTargets.Method)]
     public class PunRPC : System.Attribute { }
@@ -21,11 +21,9 @@ namespace Photon.Pun
 
     public class PhotonView : MonoBehaviour
     {
-        // Calls the [PunRPC] method of that name on this object's components, when the target
-        // includes this client.
+        // Calls the [PunRPC] method of that name on this object's components (this client).
         public void RPC(string methodName, RpcTarget target, params object[] parameters)
         {
-            if (target == RpcTarget.Others || (target == RpcTarget.MasterClient && PhotonNetwork.InRoom && !PhotonNetwork.IsMasterClient)) return;
             foreach (var c in GetComponents<MonoBehaviour>())
             {
                 var m = c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)

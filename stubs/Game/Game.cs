@@ -18,7 +18,7 @@ public class PrefabRef
 public class Value : ScriptableObject { public float valueMin, valueMax; }
 public class PhysAttribute : ScriptableObject { public float mass; }
 public class Durability : ScriptableObject { public float fragility, durability; }
-public class PhysAudio : ScriptableObject { public Sound impactHeavy; }
+public class PhysAudio : ScriptableObject { }
 public class ExplosionPreset : ScriptableObject { public Sound explosionSoundBig; }
 
 public class ValuableObject : MonoBehaviour
@@ -140,7 +140,7 @@ public static class SemiFunc
 public class Sound
 {
     public AudioClip[] Sounds = new AudioClip[0];
-    public float Volume = 0.5f, VolumeRandom, Pitch = 1f, PitchRandom, SpatialBlend = 1f;
+    public float Volume = 0.5f, VolumeRandom, Pitch = 1f, PitchRandom;
 
     public static void CopySound(Sound from, Sound to)
     {
@@ -149,7 +149,6 @@ public class Sound
         to.VolumeRandom = from.VolumeRandom;
         to.Pitch = from.Pitch;
         to.PitchRandom = from.PitchRandom;
-        to.SpatialBlend = from.SpatialBlend;
     }
 
     // A source that follows the transform, or one left at the point; it goes when the clip ends.
@@ -247,7 +246,7 @@ public class EnemyHealth : MonoBehaviour
 
 public class ExtractionPoint : MonoBehaviour
 {
-    public enum State { Idle, Active, Success, Surplus, Complete }
+    public enum State { Idle, Complete }
     internal State currentState;
     internal bool isShop;
 }

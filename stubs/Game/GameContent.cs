@@ -9,7 +9,6 @@ public static class GameContent
 {
     public const float RoomSize = 10f;
     private static GameObject assets;
-    private static Sound metalSound;
 
     // The game's start: its content and directors, before the loader runs plugins.
     public static void Load()
@@ -23,7 +22,6 @@ public static class GameContent
         directors.AddComponent<EnemyDirector>();
 
         var clip = AudioClip.Create("Blank", 4410, 1, 44100, false);
-        metalSound = new Sound { Sounds = new[] { clip } };
 
         var piano = Valuable("Valuables/05 Wide/Valuable Manor Piano", ValuableVolume.Type.Wide, 5000, 8000, new Vector3(0.7f, 1.2f, 1.8f), 8f, 60f);
         piano.AddComponent<MusicalValuableLogic>();
@@ -34,11 +32,11 @@ public static class GameContent
 
         Valuable("Valuables/05 Wide/Valuable Manor Sofa", ValuableVolume.Type.Wide, 2000, 3000, new Vector3(2f, 0.8f, 0.9f), 6f, 40f);
         Valuable("Valuables/03 Medium/Valuable Arctic Propane Tank", ValuableVolume.Type.Medium, 1000, 1500, new Vector3(0.4f, 0.8f, 0.4f), 3f, 30f)
-            .GetComponent<ValuableObject>().audioPreset = Preset<PhysAudio>("Phys Audio Metal", p => p.impactHeavy = metalSound);
+            .GetComponent<ValuableObject>().audioPreset = Preset<PhysAudio>("Phys Audio Metal", p => { });
         var gold = Valuable("Valuables/02 Small/Valuable Desert Gold Bar", ValuableVolume.Type.Small, 800, 1200, new Vector3(0.2f, 0.08f, 0.1f), 1f, 50f);
         Part(gold, "Shine", Vector3.zero, null).AddComponent<ParticleSystem>();
         var watch = Valuable("Valuables/01 Tiny/Valuable Manor Pocket Watch", ValuableVolume.Type.Tiny, 300, 500, new Vector3(0.06f, 0.02f, 0.06f), 0.5f, 80f).GetComponent<ValuableObject>();
-        watch.audioPreset = Preset<PhysAudio>("Phys Audio Tiny", p => p.impactHeavy = metalSound);
+        watch.audioPreset = Preset<PhysAudio>("Phys Audio Tiny", p => { });
         watch.audioPresetPitch = 1.2f;
         var crystal = Valuable("Valuables/03 Medium/Valuable Wizard Power Crystal", ValuableVolume.Type.Medium, 2000, 4000, new Vector3(0.3f, 0.5f, 0.3f), 2f, 10f);
         crystal.GetComponent<ValuableObject>().durabilityPreset.durability = 200f;

@@ -1,5 +1,5 @@
-// Stand-in for Unity's ParticleSystem (UnityEngine): the modules and curves the smoke sets, and
-// whether it plays. Nothing is simulated or drawn.
+// Stand-in for Unity's ParticleSystem (UnityEngine): the modules and curves the smoke sets.
+// Nothing is simulated or drawn.
 namespace UnityEngine
 {
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
