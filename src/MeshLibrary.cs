@@ -162,12 +162,12 @@ internal static class MeshLibrary
 				// Sprites/Default ignores the colour's alpha, so the patch itself stays opaque
 				// and glows a touch under tone-mapping. It stops there: that is what keeps it
 				// from ever washing out to WHITE, which is what happened in-game.
-				var memoirGlow = new Material(unlit) { name = part.MaterialName };
+				var glow = new Material(unlit) { name = part.MaterialName };
 				var glowColor = part.Color;
 				glowColor.a = 1f;
-				memoirGlow.color = Color.Lerp(glowColor, Color.white, 0.15f);
-				materialCache[part.MaterialName] = memoirGlow;
-				return memoirGlow;
+				glow.color = Color.Lerp(glowColor, Color.white, 0.15f);
+				materialCache[part.MaterialName] = glow;
+				return glow;
 			}
 		}
 

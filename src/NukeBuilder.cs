@@ -136,8 +136,7 @@ internal static class NukeBuilder
         {
             // The model's origin is its pivot. Each box centre is scaled, then rotated by the
             // model's turn, then offset from that origin, so the colliders line up with the mesh.
-            var hingeEnd = model.localPosition;
-            boxes[i] = (hingeEnd + model.localRotation * (ModelBoxes[i].c * scale), model.localRotation, ModelBoxes[i].s * scale);
+            boxes[i] = (model.localPosition + model.localRotation * (ModelBoxes[i].c * scale), model.localRotation, ModelBoxes[i].s * scale);
         }
         ReplaceColliders(root, boxes, DisplayName, "the piano");
 
@@ -159,11 +158,11 @@ internal static class NukeBuilder
 
         var phys = ScriptableObject.CreateInstance<PhysAttribute>();
         phys.name = "Valuable Minelio A-Bomb Weight";
-        float massMedian = vo.physAttributePreset != null ? vo.physAttributePreset.mass : 0f;
+        float pianoMass = vo.physAttributePreset != null ? vo.physAttributePreset.mass : 0f;
         // The piano's own mass is scaled by the weight setting. If the piano has no preset, or its
         // mass is zero or less, 10 is used as the base. For example, a mass of 8 with a setting of
         // 1.5 gives 12.
-        phys.mass = (massMedian > 0f ? massMedian : 10f) * Settings.NukeWeightVsPiano.Value;
+        phys.mass = (pianoMass > 0f ? pianoMass : 10f) * Settings.NukeWeightVsPiano.Value;
         vo.physAttributePreset = phys;
 
         var dur = ScriptableObject.CreateInstance<Durability>();
@@ -206,9 +205,9 @@ internal static class NukeBuilder
             new[] { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) });
         vo.particleColors = gradient;
 
-        var carried = go.AddComponent<Nuke>();
-        carried.modelRoot = model;
-        Plugin.Log.LogInfo($"{DisplayName}: ${value.valueMin:0}–{value.valueMax:0}, {phys.mass:0.0} kg (piano {massMedian:0.0}), impact sound from '{borrowedFrom ?? "the piano"}'.");
+        var nuke = go.AddComponent<Nuke>();
+        nuke.modelRoot = model;
+        Plugin.Log.LogInfo($"{DisplayName}: ${value.valueMin:0}–{value.valueMax:0}, {phys.mass:0.0} kg (piano {pianoMass:0.0}), impact sound from '{borrowedFrom ?? "the piano"}'.");
         return go;
     }
 
