@@ -56,7 +56,7 @@ internal static class CompassBuilder
     /// Compass.HideBuiltInEmblem finds the built-in emblem by this exact child name, so the two
     /// must stay equal.
     /// </summary>
-    internal const string SimpleEmblemName = "Emblem (built in)";
+    internal const string BuiltInEmblemName = "Emblem (built in)";
 
     // Scaled emblem height = the compass height × the "emblem vs compass" ratio (live, for tuning).
     internal static float EmblemHeight => FrameHeight * Settings.CompassEmblemVsCompass.Value;
@@ -83,7 +83,7 @@ internal static class CompassBuilder
     /// Unscaled offsets inside the visuals transform, so CompassScale reaches them through that
     /// transform's scale.
     /// </summary>
-    internal static readonly Vector3 Top = new(0f, 0.09f, 0f); // where the emblem sits
+    internal static readonly Vector3 Top = new(0f, FrameHeight, 0f); // where the emblem sits
 
     /// <summary>
     /// Returns the finished prefab, or null when no base valuable loads or the frame or needle mesh
@@ -218,22 +218,22 @@ internal static class CompassBuilder
         // spawn a copy into it.
         if (emblemModel != null)
         {
-            GameObject fallback = MeshLibrary.Attach(emblemModel, emblem, SimpleEmblemName, material);
+            GameObject fallback = MeshLibrary.Attach(emblemModel, emblem, BuiltInEmblemName, material);
             fallback.layer = root.layer;
             // The built-in emblem's own size (live-tunable):
             fallback.transform.localScale = Vector3.one * (EmblemHeight / BuiltInEmblemHeight);
         }
 
         // 3. Colliders: a box around the frame and one around the emblem.
-        Vector3 base_ = visuals.localPosition;
+        Vector3 modelBase = visuals.localPosition;
         // Both boxes are given in root-local space, so they are multiplied by s explicitly. The
         // frame box is centred 0.045 × s up from the base; the emblem box is centred half an
         // emblem above Top and is 0.6 of its height wide. With scale 1 and ratio 0.5, the emblem
         // box is 0.027 × 0.045 × 0.027, centred 0.1125 above the base.
         NukeBuilder.ReplaceColliders(rt, new (Vector3, Quaternion, Vector3)[]
         {
-            (base_ + new Vector3(0f, 0.045f, 0f) * s, Quaternion.identity, new Vector3(FrameWidth, FrameHeight, FrameWidth) * s),
-            (base_ + (Top + Vector3.up * EmblemHeight / 2f) * s, Quaternion.identity, new Vector3(EmblemHeight * 0.6f, EmblemHeight, EmblemHeight * 0.6f) * s),
+            (modelBase + new Vector3(0f, 0.045f, 0f) * s, Quaternion.identity, new Vector3(FrameWidth, FrameHeight, FrameWidth) * s),
+            (modelBase + (Top + Vector3.up * EmblemHeight / 2f) * s, Quaternion.identity, new Vector3(EmblemHeight * 0.6f, EmblemHeight, EmblemHeight * 0.6f) * s),
         }, label, donor);
 
         // 4. The valuable: its volume type and its own value preset.
@@ -415,7 +415,7 @@ public class Compass : MonoBehaviour
 
     private void HideBuiltInEmblem()
     {
-        Transform fallback = emblem != null ? emblem.Find(CompassBuilder.SimpleEmblemName) : null;
+        Transform fallback = emblem != null ? emblem.Find(CompassBuilder.BuiltInEmblemName) : null;
         if (fallback != null) fallback.gameObject.SetActive(false);
     }
 

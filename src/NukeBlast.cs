@@ -12,7 +12,7 @@ namespace GalsaTia;
 // with it; every client uses the same map for its own flash.
 internal static class NukeBlast
 {
-    private const float Margin = 0.3f; // a point this close outside a room's volume is in it
+    internal const float Margin = 0.3f; // a point this close outside a room's volume is in it
 
     internal static Dictionary<RoomVolume, List<RoomVolume>> BuildMap()
     {

@@ -123,7 +123,7 @@ internal static class NukeFx
             int flash = Mathf.Max(kill, Settings.NukeFlashRooms.Value);
             var map = NukeBlast.BuildMap();
             var dist = NukeBlast.Distances(map, NukeBlast.BlastRooms(centre), flash);
-            var rooms = NukeBlast.RoomsAt(cam.transform.position, 0.3f);
+            var rooms = NukeBlast.RoomsAt(cam.transform.position, NukeBlast.Margin);
             // If the camera lies in no room volume, the player avatar's rooms are used instead.
             if (rooms.Count == 0 && PlayerAvatar.instance != null)
             {

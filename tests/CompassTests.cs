@@ -50,7 +50,7 @@ public class CompassTests
         Assert.True(least < 0.99f);                                  // wandering
 
         var robe = compass.emblem.Find("Little Robe");
-        Assert.False(compass.emblem.Find(CompassBuilder.SimpleEmblemName).gameObject.activeSelf);
+        Assert.False(compass.emblem.Find(CompassBuilder.BuiltInEmblemName).gameObject.activeSelf);
         var bounds = NukeBuilder.LocalMeshBounds(robe);
         Assert.Equal(CompassBuilder.EmblemHeight, bounds.size.y, 4);
         Assert.Equal(0f, bounds.min.y, 4);
@@ -63,7 +63,7 @@ public class CompassTests
         // No piece left: the built-in emblem stays.
         compass = SpawnWith(Settings.CompassHideRobeParts, "robe", TestSpawner.EnemyCompass, new Vector3(12f, 0f, 4f));
         Assert.Null(compass.emblem.Find("Little Robe"));
-        Assert.True(compass.emblem.Find(CompassBuilder.SimpleEmblemName).gameObject.activeSelf);
+        Assert.True(compass.emblem.Find(CompassBuilder.BuiltInEmblemName).gameObject.activeSelf);
     }
 
     [Fact]
@@ -100,7 +100,7 @@ public class CompassTests
         var compass = Spawn(TestSpawner.ExtractionCompass, new Vector3(12f, 0f, 0f));
         Game.Play(4f);
         Assert.True(Off(compass, target.transform.position) < 3f);
-        Assert.False(compass.emblem.Find(CompassBuilder.SimpleEmblemName).gameObject.activeSelf);
+        Assert.False(compass.emblem.Find(CompassBuilder.BuiltInEmblemName).gameObject.activeSelf);
         Assert.Equal(new[] { "Extraction Screen", "Screen Frame", "Extraction Button" }, Pieces(compass, "Little Extraction Screen"));
         Assert.Contains("the extraction point's pieces: Extraction Screen, Screen Frame, Extraction Button, Floor Plate.", Game.Log);
 
